@@ -1,0 +1,129 @@
+namespace WelriVo
+{
+    using Android.Content;
+    using Android.OS;
+    using Android.Runtime;
+    using Android.Util;
+    using Android.Views;
+    using Android.Widget;
+    using System;
+
+    public class ImageTouchSliderDeny : RelativeLayout, View.IOnTouchListener
+    {
+        public interface OnImageSliderDenyChangedListener
+        {
+            void OnChanged(float xPosition, ImageTouchSliderDeny slider);
+        }
+
+        private Context context;
+        private ImageView image;
+        private int screenWidthInPixel;
+        private int screenWidthInDp;
+        private float density;
+        private int paddingInDp = 100;
+        private int lengthOfSlider;
+        private OnImageSliderDenyChangedListener onImageSliderDenyChangedListener;
+
+        public ImageTouchSliderDeny(Context context) : base(context)
+        {
+            this.context = context;
+            this.CreateView();
+        }
+
+        public ImageTouchSliderDeny(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            this.context = context;
+            this.CreateView();
+        }
+
+        public ImageTouchSliderDeny(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+        {
+            this.context = context;
+            this.CreateView();
+        }
+
+        public void CreateView()
+        {
+            LayoutInflater inflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
+            View view = inflater.Inflate(Resource.Layout.imagetouch_slider_deny, this, true);
+            image = (ImageView)view.FindViewById<ImageView>(Resource.Id.swipe);
+            image.SetOnTouchListener(this);
+
+            IWindowManager wm = context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
+            Display display = wm.DefaultDisplay;
+            DisplayMetrics outMetrics = new DisplayMetrics();
+            display.GetMetrics(outMetrics);
+            density = this.Resources.DisplayMetrics.Density;// convert pixel device to back device pixel
+            float widthInDp = ((float)outMetrics.WidthPixels / density);// convert to dp
+            screenWidthInPixel = outMetrics.WidthPixels;// width of screen in pixel
+            screenWidthInDp = (int)((float)screenWidthInPixel / density);
+            lengthOfSlider = screenWidthInDp - (paddingInDp * 2);
+
+            ImageView swipeArrows = view.FindViewById<ImageView>(Resource.Id.swipe_arrows);
+            ImageView swipeArrowsDark = view.FindViewById<ImageView>(Resource.Id.swipe_arrows_dark);
+
+            int blinkCounter = 0;
+
+            var swipeTimer = new System.Timers.Timer();
+            swipeTimer.Interval = 250;
+            swipeTimer.Enabled = true;
+            swipeTimer.Elapsed += (sender, e) =>
+            {
+                if (blinkCounter % 2 == 1)
+                {
+                    swipeArrows.Visibility = ViewStates.Invisible;
+                    swipeArrowsDark.Visibility = ViewStates.Visible;
+                }
+                else
+                {
+                    swipeArrows.Visibility = ViewStates.Visible;
+                    swipeArrowsDark.Visibility = ViewStates.Invisible;
+                }
+
+                blinkCounter++;
+            };
+            swipeTimer.Start();
+        }
+
+        //swipe local left/right
+        bool View.IOnTouchListener.OnTouch(View v, MotionEvent e)
+        {
+            if (v != null && e != null)
+            {
+                RelativeLayout.LayoutParams mParams = (RelativeLayout.LayoutParams)v.LayoutParameters;
+                int sliderWidth = v.Width;
+                float xPosition = e.RawX;
+
+                switch (e.Action)
+                {
+                    case MotionEventActions.Down:
+
+                        break;
+
+                    case MotionEventActions.Up:
+
+                        break;
+
+                    case MotionEventActions.Move:
+
+                        if (xPosition < (screenWidthInPixel - sliderWidth - (paddingInDp * density)) &&
+                                xPosition > (paddingInDp * density))
+                        {
+                            onImageSliderDenyChangedListener.OnChanged(xPosition, this);
+                        }
+
+                        break;
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+
+        public void SetOnImageSliderDenyChangedListener(OnImageSliderDenyChangedListener listener)
+        {
+            onImageSliderDenyChangedListener = listener;
+        }
+    }
+}
