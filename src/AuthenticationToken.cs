@@ -16,5 +16,11 @@ namespace WelriVo
         {
             get; set;
         }
+
+        // Identifies the registered user to the server.
+        public string CreateUriQuery()
+        {
+            return $"User={System.Uri.EscapeDataString(User ?? string.Empty)}&HwId={System.Uri.EscapeDataString(HwId ?? string.Empty)}&ClientVersion={System.Uri.EscapeDataString(ClientVersion ?? string.Empty)}";
+        }
     }
 }

@@ -59,6 +59,7 @@ namespace WelriVo
         public double? longitude;
         public double? latitude;
         public double distance;
+        private int? kundeId;
 
         /// <summary>
         /// True when SetContact found an Ansprechpartner with exactly this number, or when
@@ -82,6 +83,14 @@ namespace WelriVo
                 return (new GeoCoordinate(longitude.Value, latitude.Value)).GetDistanceTo(coordinateTo);
             else
                 return null;
+        }
+
+        /// <summary>
+        /// The customer id of the contact's company on the server, fetched once.
+        /// </summary>
+        public async System.Threading.Tasks.Task<int> GetKundeId()
+        {
+            return kundeId ??= await CustomerContact.GetKundeId(id);
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using Plugin.Permissions.Abstractions;
 
 namespace WelriVo
 {
-  [Activity(Label = "@string/button_nav_contacts")]
+  [Activity(Label = "@string/button_nav_contacts", MainLauncher = true)]
   public class ContactCallActivity : MenuActivity
   {
     private List<Contact> contactList = new List<Contact>(0);

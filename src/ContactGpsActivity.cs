@@ -200,7 +200,7 @@ namespace WelriVo
                         {
                             kundeIds.Add(await tmpContact.GetKundeId());
                         }
-                        List<CustomerContact> tmpCustomerContactList = await CustomerContact.GetCustomerContactsByKundeIds(kundeIds.Distinct().ToList(), 2000);
+                        List<Model.CustomerContact> tmpCustomerContactList = await CustomerContact.GetCustomerContactsByKundeIds(kundeIds.Distinct().ToList(), 2000);
                         
                         listView.SetAdapter(new ExpandableContactGpsListAdapter(this, contactList, tmpCustomerContactList, listView));
                     }

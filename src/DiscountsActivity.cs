@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
@@ -53,6 +54,44 @@ namespace WelriVo
       {
         new AlertDialog.Builder(this).SetIcon(Android.Resource.Drawable.IcDialogAlert).SetTitle(Resources.GetText(Resource.String.loadDiscounts_error)).SetMessage(Resources.GetText(Resource.String.loadDiscounts_error_message)).Show();
       }
+    }
+  }
+
+  public class DiscountArrayAdapter : BaseAdapter<Model.Discount>
+  {
+    private List<Model.Discount> discountList;
+    private Activity context;
+
+    public DiscountArrayAdapter(Activity context, List<Model.Discount> list, ListView listView)
+    {
+      this.context = context;
+      discountList = list;
+    }
+
+    public override Model.Discount this[int position]
+    {
+      get { return discountList[position]; }
+    }
+
+    public override int Count
+    {
+      get { return discountList.Count; }
+    }
+
+    public override long GetItemId(int position)
+    {
+      return position;
+    }
+
+    public override View GetView(int position, View convertView, ViewGroup parent)
+    {
+      View view = convertView ?? LayoutInflater.From(parent.Context).Inflate(Resource.Layout.discount_entry, parent, false);
+      var item = discountList[position];
+      view.FindViewById<TextView>(Resource.Id.discountDescription).Text = item.Description;
+      view.FindViewById<TextView>(Resource.Id.discountPercent).Text = $"{item.Percent:0.##} %";
+      view.FindViewById<TextView>(Resource.Id.discountValidUntil).Text = item.ValidUntil.HasValue
+        ? context.GetString(Resource.String.discount_validUntil, item.ValidUntil.Value.ToShortDateString()) : string.Empty;
+      return view;
     }
   }
 }

@@ -227,12 +227,12 @@ namespace WelriVo
     public class CmdMenuClickListener : Java.Lang.Object, View.IOnClickListener
     {
         private Contact contact;
-        private CustomerContact customerContact;
+        private Model.CustomerContact customerContact;
         private Android.Content.Context context;
         private bool isCustomerContactSupported;
         private View anchor;
 
-        public CmdMenuClickListener(View anchor, ListView listView, Contact contact, CustomerContact customerContact, 
+        public CmdMenuClickListener(View anchor, ListView listView, Contact contact, Model.CustomerContact customerContact, 
                                 Android.Content.Context context, bool isCustomerContactSupported = true)
         {
             this.anchor = anchor;
@@ -385,7 +385,7 @@ namespace WelriVo
                     {
                         WelriVo.Model.User user = await Registration.GetUserAsync();
 
-                        CustomerContact _customerContact = new CustomerContact();
+                        Model.CustomerContact _customerContact = new Model.CustomerContact();
 
                         if ((this.customerContact != null) && (! isStart))
                         {
@@ -414,7 +414,7 @@ namespace WelriVo
                         _customerContact.Longitute = location?.Longitude;
                         _customerContact.Latitude  = location?.Latitude;
 
-                        this.customerContact = await WelriVo.Model.CustomerContact.UpsertCustomerContact(_customerContact, 2000);
+                        this.customerContact = await WelriVo.CustomerContact.UpsertCustomerContact(_customerContact, 2000);
                     }
                     catch
                     {

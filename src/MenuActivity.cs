@@ -63,6 +63,15 @@ namespace WelriVo
             StartWorkflow();
         }
 
+		// lays search fields out side by side, as shares of the screen width
+		protected void _setWidth(Android.Widget.EditText editText, double share, double offset)
+		{
+			int screenWidth = Resources.DisplayMetrics.WidthPixels;
+			var layoutParams = new Android.Widget.RelativeLayout.LayoutParams((int)(screenWidth * share), ViewGroup.LayoutParams.WrapContent);
+			layoutParams.LeftMargin = (int)(screenWidth * offset);
+			editText.LayoutParameters = layoutParams;
+		}
+
 		// is called after a change between two menu activities
 		protected virtual void OnActivityChanged() {
 			

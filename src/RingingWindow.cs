@@ -143,12 +143,12 @@ namespace WelriVo
    
             switch (contact.type)
             {
-                case Contact.Number.SpecialNumber:
+                case Contact.Number.HIDDEN:
                     bigText.SetText(Resource.String.callList_no_nameFound);
                     bigText.Visibility = ViewStates.Visible;
                     break;
-                case Contact.Number.Kontaktperson:
-                case Contact.Number.Telefon:
+                case Contact.Number.JUST_PHONE:
+                case Contact.Number.FULL:
                     bigText.Text = contact.name;
 					bigText.Visibility = ViewStates.Visible;
 

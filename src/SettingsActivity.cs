@@ -47,7 +47,7 @@ namespace WelriVo
             // Open the specific App Info page:
             Intent intent = new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + ApplicationContext.PackageName));
             intent.AddFlags(ActivityFlags.NewTask);
-            StartActivityForResult(intent, Constants.PermissionRequestCode);
+            StartActivityForResult(intent, Constants.PERMISSIONS_REQUEST_CODE);
         }
 
 
@@ -60,7 +60,7 @@ namespace WelriVo
 
                 if (ContextCompat.CheckSelfPermission(this, permission) == Android.Content.PM.Permission.Denied)
                 {
-                    ActivityCompat.RequestPermissions(this, Constants.PERMISSION_LIST, Constants.PermissionRequestCode);
+                    ActivityCompat.RequestPermissions(this, Constants.PERMISSION_LIST, Constants.PERMISSIONS_REQUEST_CODE);
                     return;
                 }
             }
@@ -69,14 +69,14 @@ namespace WelriVo
             if (!Android.Provider.Settings.CanDrawOverlays(this))
             {
                 Intent intent = new Intent("android.settings.action.MANAGE_OVERLAY_PERMISSION", Android.Net.Uri.Parse("package:" + ApplicationContext.PackageName));
-                StartActivityForResult(intent, Constants.PermissionRequestCode2);
+                StartActivityForResult(intent, Constants.OVERLAY_PERMISSION_REQUEST_CODE);
             }
 
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            if ((requestCode == Constants.PermissionRequestCode || requestCode == Constants.PermissionRequestCode2)) { RequestPermissions(); }
+            if ((requestCode == Constants.PERMISSIONS_REQUEST_CODE || requestCode == Constants.OVERLAY_PERMISSION_REQUEST_CODE)) { RequestPermissions(); }
         }
 
     }

@@ -42,7 +42,7 @@ namespace WelriVo
             imgUserInfo = (ImageView)FindViewById(Resource.Id.imageViewUserInfo);
             buttonSyncUser = (Button)FindViewById(Resource.Id.buttonSyncUser);
 
-            textViewClientVersion.Text = Constants.ClientVersion;
+            textViewClientVersion.Text = Constants.CLIENT_VERSION;
 
             textViewNotRegistered.Click += (sender, e) => StartActivity(typeof(RegistrationActivity));
             buttonSyncUser.Click += async (sender, e) => {

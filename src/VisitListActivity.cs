@@ -59,7 +59,7 @@ namespace WelriVo
                         foreach (Visit visit in visitList.Visits)
                             kundeId.Add(await visit.GetKundeId());
 
-                    List<CustomerContact> customerContacts = await CustomerContact.GetCustomerContactsByKundeIds(kundeId.Distinct().ToList());
+                    List<Model.CustomerContact> customerContacts = await CustomerContact.GetCustomerContactsByKundeIds(kundeId.Distinct().ToList());
                     listView.SetAdapter(new ExpandableVisitListListViewAdapter(this, visitLists, customerContacts, listView));
                 }
             }

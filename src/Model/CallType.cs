@@ -1,0 +1,9 @@
+namespace WelriVo.Model
+{
+    public enum CallType
+    {
+        Incoming = 1,
+        Outgoing = 2,
+        Missed = 3
+    }
+}
