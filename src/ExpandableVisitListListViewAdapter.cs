@@ -78,7 +78,7 @@ namespace WelriVo
 				view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.VisitEntry, parent, false);
 				TextView VisitMetaInfo = view.FindViewById<TextView>(Resource.Id.VisitMetaInfo);
 				TextView name = view.FindViewById<TextView>(Resource.Id.CallDetailName);
-				TextView number = view.FindViewById<TextView>(Resource.Id.CallDetailNumber);
+				TextView numberView = view.FindViewById<TextView>(Resource.Id.CallDetailNumber);
 				ImageButton menu = view.FindViewById<ImageButton>(Resource.Id.menuButton);
 				ImageButton cmdTel = view.FindViewById<ImageButton>(Resource.Id.recallButton);
 				ImageView separator1 = view.FindViewById<ImageView>(Resource.Id.separator1);
@@ -88,7 +88,7 @@ namespace WelriVo
 				{
 					VisitMetaInfo = VisitMetaInfo,
 					CallDetailName = name,
-					CallDetailNumber = number,
+					CallDetailNumber = numberView,
 					MenuButton = menu,
 					RecallButton = cmdTel,
 					Separator1 = separator1,
