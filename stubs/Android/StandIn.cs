@@ -46,7 +46,7 @@ namespace StandIn
             }) { IsBackground = true, Name = "main" };
             thread.Start();
         }
-        internal void Touch() => LastBusy = Environment.TickCount64;
+        internal void Touch(int aheadMs = 0) => LastBusy = Environment.TickCount64 + aheadMs;
         internal bool Idle => q.Count == 0 && !busy;
         internal bool OnThread => Thread.CurrentThread == thread;
         public override void Post(SendOrPostCallback d, object state) { try { q.Add(() => d(state)); } catch (InvalidOperationException) { } }
@@ -77,7 +77,8 @@ namespace StandIn
         public void OnNext(KeyValuePair<string, object> e)
         {
             if (e.Key.EndsWith("HttpRequestOut.Start")) Interlocked.Increment(ref InFlight);
-            else if (e.Key.EndsWith("HttpRequestOut.Stop")) { Interlocked.Decrement(ref InFlight); Droid.Ui?.Touch(); }
+            // the response body is still read after Stop, on pool threads that may first need compiling
+            else if (e.Key.EndsWith("HttpRequestOut.Stop")) { Interlocked.Decrement(ref InFlight); Droid.Ui?.Touch(400); }
         }
         public void OnCompleted() { }
         public void OnError(Exception error) { }

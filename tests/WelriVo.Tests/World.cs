@@ -1,0 +1,62 @@
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using WelriVo.Device;
+using WelriVo.Server;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WelriVo.Tests;
+
+// The server's stand-in on a free loopback port and a fresh stand-in phone with its own data folder.
+// By default the user has already granted the permissions and the overlay, as after a visit to Settings.
+public sealed class World : IDisposable
+{
+    readonly WebApplication server;
+    public readonly Handset Phone;
+
+    public World(Action<JObject> edit = null, bool granted = true)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        listener.Stop();
+        Environment.SetEnvironmentVariable("WELRIVO_API_URL", url);
+        server = ServerApp.Create(new[] { "--urls", url });
+        server.StartAsync().GetAwaiter().GetResult();
+        Phone = Handset.Start(dataDir: Path.Combine(Path.GetTempPath(), "welrivo-test-" + Guid.NewGuid().ToString("N")), edit: data =>
+        {
+            if (granted)
+            {
+                data["permissions"]["granted"] = data["permissions"]["userGrants"];
+                data["canDrawOverlays"] = true;
+            }
+            edit?.Invoke(data);
+        });
+    }
+
+    // Runs the commands one after another and returns what the last one printed.
+    public string Run(params string[] commands)
+    {
+        string screen = null;
+        foreach (var command in commands)
+            screen = Phone.Run(command);
+        return screen;
+    }
+
+    // Opening the registration registers the phone's own number and syncs the phone list.
+    public World Registered()
+    {
+        Assert.Contains("VertreterId:\t\t\t\t\t\t7", Run("nav registration"));
+        return this;
+    }
+
+    public void StopServer() => server.StopAsync().GetAwaiter().GetResult();
+
+    public void Dispose()
+    {
+        Phone.Dispose();
+        server.StopAsync().GetAwaiter().GetResult();
+    }
+}
