@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Globalization;
 using System.IO;
@@ -28,7 +27,7 @@ namespace StandIn
     {
         readonly BlockingCollection<Action> q = new();
         readonly Thread thread;
-        volatile bool busy;
+        int pending;
         internal long LastBusy = Environment.TickCount64;
         internal Looper(CultureInfo culture)
         {
@@ -38,25 +37,34 @@ namespace StandIn
                 CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
                 foreach (var a in q.GetConsumingEnumerable())
                 {
-                    busy = true;
+                    if (q.IsAddingCompleted) continue;
                     try { a(); } catch (Exception e) { Droid.Crash(e); }
-                    busy = false;
                     Touch();
+                    Interlocked.Decrement(ref pending);
                 }
             }) { IsBackground = true, Name = "main" };
             thread.Start();
         }
-        internal void Touch(int aheadMs = 0) => LastBusy = Environment.TickCount64 + aheadMs;
-        internal bool Idle => q.Count == 0 && !busy;
+        internal void Touch() => LastBusy = Environment.TickCount64;
+        internal bool Idle => Volatile.Read(ref pending) == 0;
         internal bool OnThread => Thread.CurrentThread == thread;
-        public override void Post(SendOrPostCallback d, object state) { try { q.Add(() => d(state)); } catch (InvalidOperationException) { } }
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            if (!OnThread) HttpWatch.Posted();
+            Enqueue(() => d(state));
+        }
+        void Enqueue(Action a)
+        {
+            Interlocked.Increment(ref pending);
+            try { q.Add(a); } catch (InvalidOperationException) { Interlocked.Decrement(ref pending); }
+        }
         public override void Send(SendOrPostCallback d, object state) { if (OnThread) d(state); else Invoke(() => d(state), Timeout.Infinite); }
         public override SynchronizationContext CreateCopy() => this;
         internal bool Invoke(Action a, int ms)
         {
             using var done = new ManualResetEventSlim();
             Exception err = null;
-            Post(_ => { try { a(); } catch (Exception e) { err = e; } finally { done.Set(); } }, null);
+            Enqueue(() => { try { a(); } catch (Exception e) { err = e; } finally { done.Set(); } });
             if (!done.Wait(ms)) return false;
             if (err != null) ExceptionDispatchInfo.Throw(err);
             return true;
@@ -64,24 +72,35 @@ namespace StandIn
         internal void Stop() => q.CompleteAdding();
     }
 
-    internal sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    // Watches the app's HTTP calls through the runtime's "System.Net.Http" event source, whose events come on the calling thread.
+    // A response counts until the app's await resumes: its body is read first on pool threads, which then post to the main thread.
+    internal sealed class HttpWatch : System.Diagnostics.Tracing.EventListener
     {
-        internal static int InFlight;
+        static int inFlight, unposted;
+        static long lastStop;
+        static readonly HttpWatch instance = new();
         static HttpWatch()
         {
-            DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
             System.Threading.Tasks.TaskScheduler.UnobservedTaskException += (_, e) => Droid.Crash(e.Exception.InnerException ?? e.Exception, "# lost exception");
         }
-        internal static void Init() { }
-        public void OnNext(DiagnosticListener l) { if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(this, (n, a, b) => true); }
-        public void OnNext(KeyValuePair<string, object> e)
+        internal static void Reset() { inFlight = 0; unposted = 0; }
+        internal static void Posted() => Down(ref unposted);
+        internal static bool Settled => inFlight == 0 && (unposted == 0 || Environment.TickCount64 - lastStop > 5000);
+        static void Down(ref int n) { int v; while ((v = n) > 0 && Interlocked.CompareExchange(ref n, v - 1, v) != v) { } }
+        protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
         {
-            if (e.Key.EndsWith("HttpRequestOut.Start")) Interlocked.Increment(ref InFlight);
-            // the response body is still read after Stop, on pool threads that may first need compiling
-            else if (e.Key.EndsWith("HttpRequestOut.Stop")) { Interlocked.Decrement(ref InFlight); Droid.Ui?.Touch(400); }
+            if (source.Name == "System.Net.Http") EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
         }
-        public void OnCompleted() { }
-        public void OnError(Exception error) { }
+        protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
+        {
+            if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
+            else if (e.EventName == "RequestStop")
+            {
+                lastStop = Environment.TickCount64;
+                Interlocked.Increment(ref unposted);
+                Down(ref inFlight);
+            }
+        }
     }
 
     internal sealed class MenuItem(int id, string title, bool visible) : Java.Lang.Object, IMenuItem
@@ -184,7 +203,7 @@ namespace StandIn
         // A fresh phone: device data, an empty task stack, the main thread, and the app's resources and receivers.
         internal static void Boot(JObject data, string dataDir, Type resource)
         {
-            HttpWatch.Init();
+            HttpWatch.Reset();
             Ui?.Stop();
             Data = data; DataDir = dataDir; R = resource; App = resource.Assembly;
             Package = Text("packageName") ?? "welrivo.app";
@@ -474,7 +493,7 @@ namespace StandIn
             var sw = Stopwatch.StartNew();
             while (sw.ElapsedMilliseconds < maxMs)
             {
-                if (Ui.Idle && HttpWatch.InFlight <= 0 && Environment.TickCount64 - Ui.LastBusy >= quietMs)
+                if (Ui.Idle && HttpWatch.Settled && Environment.TickCount64 - Ui.LastBusy >= quietMs)
                 {
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
