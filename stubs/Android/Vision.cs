@@ -28,10 +28,8 @@ namespace Com.Google.Android.Gms.Vision
         }
 
         IProcessor processor;
-        public virtual bool IsOperational => true;
         public void SetProcessor(IProcessor processor) => this.processor = processor;
         public abstract SparseArray Detect(Frame frame);
-        public virtual void Release() => processor?.Release();
         internal void Receive(Frame frame) => processor?.ReceiveDetections(new Detections(Detect(frame)));
     }
 
