@@ -14,6 +14,7 @@ namespace WelriVo.Tests;
 public sealed class World : IDisposable
 {
     readonly WebApplication server;
+    readonly string dataDir = Path.Combine(Path.GetTempPath(), "welrivo-test-" + Guid.NewGuid().ToString("N"));
     public readonly Handset Phone;
 
     public World(Action<JObject> edit = null, bool granted = true)
@@ -25,7 +26,7 @@ public sealed class World : IDisposable
         Environment.SetEnvironmentVariable("WELRIVO_API_URL", url);
         server = ServerApp.Create(new[] { "--urls", url });
         server.StartAsync().GetAwaiter().GetResult();
-        Phone = Handset.Start(dataDir: Path.Combine(Path.GetTempPath(), "welrivo-test-" + Guid.NewGuid().ToString("N")), edit: data =>
+        Phone = Handset.Start(dataDir: dataDir, edit: data =>
         {
             if (granted)
             {
@@ -58,5 +59,7 @@ public sealed class World : IDisposable
     {
         Phone.Dispose();
         server.StopAsync().GetAwaiter().GetResult();
+        if (Directory.Exists(dataDir))
+            Directory.Delete(dataDir, true);
     }
 }
