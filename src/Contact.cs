@@ -80,7 +80,7 @@ namespace WelriVo
         public double? Distance(GeoCoordinate coordinateTo)
         {
             if (longitude.HasValue && latitude.HasValue && coordinateTo != null)
-                return (new GeoCoordinate(longitude.Value, latitude.Value)).GetDistanceTo(coordinateTo);
+                return (new GeoCoordinate(latitude.Value, longitude.Value)).GetDistanceTo(coordinateTo);
             else
                 return null;
         }
@@ -456,7 +456,7 @@ namespace WelriVo
             long phoneValue = -1;
             try
             {
-                phoneValue = long.Parse(phoneNumber);
+                phoneValue = long.Parse(Regex.Replace(phoneNumber, @"\s+", ""));
                 number = PhoneNumberUtils.FormatNumber(phoneNumber, "AT");
                 if (number == null)
                     number = phoneNumber;

@@ -140,7 +140,7 @@ namespace WelriVo
 
           listView.SetAdapter(new ExpandableContactListAdapter(this, contactList, listView));
         }
-        else if (statusContact != PermissionStatus.Unknown || statusPhone == PermissionStatus.Unknown)
+        else if (statusContact != PermissionStatus.Unknown || statusPhone != PermissionStatus.Unknown)
         {
           AlertDialog.Builder d;
           d = new AlertDialog.Builder(this);

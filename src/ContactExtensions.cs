@@ -17,11 +17,11 @@ namespace WelriVo
             }
             if (!string.IsNullOrWhiteSpace(contact.address2))
             {
-                retVal += delimiter + contact.address2;
+                retVal += (retVal.Length > 0 ? delimiter : string.Empty) + contact.address2;
             }
             if (!string.IsNullOrWhiteSpace(contact.address3))
             {
-                retVal += delimiter + contact.address3;
+                retVal += (retVal.Length > 0 ? delimiter : string.Empty) + contact.address3;
             }
 
             return retVal;

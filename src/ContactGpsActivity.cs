@@ -148,17 +148,26 @@ namespace WelriVo
 
         /// <summary>
         /// Reverse-geocodes the location, asking for up to 10 addresses and keeping the first. An
-        /// empty result gives null, which callers treat the same as having no location.
+        /// empty result, or a geocoder that fails (no network), gives null, which callers treat the
+        /// same as having no location.
         /// </summary>
         protected async Task<Address> _getCurrentGeoLocationAddress()
         {
-            Location currentLocation = await _getCurrentLocation();
+            Xamarin.Essentials.Location currentLocation = await _getCurrentLocation();
             if (currentLocation == null)
             {
                 return null;
             }
           
-            var currentAdresses = await new Geocoder(this).GetFromLocationAsync(currentLocation.Latitude, currentLocation.Longitude, 10);
+            IList<Address> currentAdresses;
+            try
+            {
+                currentAdresses = await new Geocoder(this).GetFromLocationAsync(currentLocation.Latitude, currentLocation.Longitude, 10);
+            }
+            catch (Java.IO.IOException)
+            {
+                return null;
+            }
             var address = currentAdresses.FirstOrDefault();
             
             return address;
@@ -236,7 +245,7 @@ namespace WelriVo
                 // source replaces the previous one each time.
                 var request = new GeolocationRequest(Xamarin.Essentials.GeolocationAccuracy.High, TimeSpan.FromSeconds(10));
                 cts = new CancellationTokenSource();
-		        Location tmpLocation = await Geolocation.GetLocationAsync(request, cts.Token);
+		        Xamarin.Essentials.Location tmpLocation = await Geolocation.GetLocationAsync(request, cts.Token);
 
 		        // If no current fix arrives, the last known location is used and flagged so the
 		        // address is labeled as such. That fallback can itself be null.

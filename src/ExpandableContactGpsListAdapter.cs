@@ -139,16 +139,6 @@ namespace WelriVo
 				ImageView menu = view.FindViewById<ImageView>(Resource.Id.menuButton);
 				ImageView cmdTel = view.FindViewById<ImageView>(Resource.Id.recallButton);
 				TextView ansprechpartnerCount = view.FindViewById<TextView>(Resource.Id.AnsprechpartnerCount);
-				ImageView arrow = view.FindViewById<ImageView>(Resource.Id.list_item_arrow);
-
-				if (isExpanded)
-				{
-					arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_up_black_18dp);
-				}
-				else
-				{
-					arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_down_black_18dp);
-				}
 
 				view.Tag = new ContactGpsEntryLayout
 				{
@@ -160,6 +150,17 @@ namespace WelriVo
 					MenuButton = menu,
 					RecallButton = cmdTel
 				};
+			}
+
+			ImageView arrow = view.FindViewById<ImageView>(Resource.Id.list_item_arrow);
+
+			if (isExpanded)
+			{
+				arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_up_black_18dp);
+			}
+			else
+			{
+				arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_down_black_18dp);
 			}
 
 			var holder = (ContactGpsEntryLayout)view.Tag;

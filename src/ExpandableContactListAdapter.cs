@@ -154,17 +154,6 @@ namespace WelriVo
                 ImageButton CmdContactCall = view.FindViewById<ImageButton>(Resource.Id.historyCmdContactCall);
                 TextView callDetailAnsprechpartner = view.FindViewById<TextView>(Resource.Id.historyRowCallAnsprechpartner);
 
-                ImageView expandableToggleButton = view.FindViewById<ImageView>(Resource.Id.historyRowsParent);
-
-                if(isExpanded)
-                {
-                    expandableToggleButton.SetImageResource(Resource.Drawable.arrow_up_float);
-                }
-                else
-                {
-                    expandableToggleButton.SetImageResource(Resource.Drawable.arrow_down_float);
-                }
-
                 ContactCallEntryLayout entryLayout = new ContactCallEntryLayout {
                     CallDetailName = callDetailName,
                     CallDetailNumber = callDetailNumber,
@@ -177,6 +166,17 @@ namespace WelriVo
                 view.Tag = entryLayout;
 
             }
+            ImageView expandableToggleButton = view.FindViewById<ImageView>(Resource.Id.historyRowsParent);
+
+            if(isExpanded)
+            {
+                expandableToggleButton.SetImageResource(Resource.Drawable.arrow_up_float);
+            }
+            else
+            {
+                expandableToggleButton.SetImageResource(Resource.Drawable.arrow_down_float);
+            }
+
             var v = (ContactCallEntryLayout)view.Tag;
             var item = (Contact)GetGroup(groupPosition);
             v.CallDetailName.Text = string.IsNullOrWhiteSpace(item.ansprechpartnerName) ? item.name : item.ansprechpartnerName;
@@ -324,7 +324,7 @@ namespace WelriVo
                         context.PackageManager.GetApplicationInfo("com.google.android.apps.maps", 0);
 
                         var location = $"{contact.address1}, {contact.address2}, {contact.address3}";
-                        var addressname = new Geocoder(context).GetFromLocationName(location, 1).FirstOrDefault();
+                        var addressname = (await new Geocoder(context).GetFromLocationNameAsync(location, 1)).FirstOrDefault();
 
                         if (addressname != null)
                         {

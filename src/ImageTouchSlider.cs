@@ -23,6 +23,7 @@ namespace WelriVo
         private float density;
         private int paddingInDp = 100;
         private int lengthOfSlider;
+        private System.Timers.Timer swipeTimer;
         private OnImageSliderChangedListener onImageSliderChangedListener;
 
         public ImageTouchSlider(Context context) : base(context)
@@ -65,10 +66,11 @@ namespace WelriVo
 
             int blinkCounter = 0;
 
-            var swipeTimer = new System.Timers.Timer();
+            swipeTimer = new System.Timers.Timer();
             swipeTimer.Interval = 250;
             swipeTimer.Enabled = true;
-            swipeTimer.Elapsed += (sender, e) =>
+            // The timer ticks on a pool thread; the views are changed on the main thread.
+            swipeTimer.Elapsed += (sender, e) => Post(() =>
             {
                 if (blinkCounter % 2 == 1)
                 {
@@ -82,8 +84,21 @@ namespace WelriVo
                 }
 
                 blinkCounter++;
-            };
+            });
             swipeTimer.Start();
+        }
+
+        // The arrows blink only while the slider is shown in a window.
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            swipeTimer.Start();
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            swipeTimer.Stop();
+            base.OnDetachedFromWindow();
         }
 
         //swipe local left/right

@@ -22,6 +22,7 @@ namespace WelriVo
         private float density;
         private int paddingInDp = 100;
         private int lengthOfSlider;
+        private System.Timers.Timer swipeTimer;
         private OnImageSliderDenyChangedListener onImageSliderDenyChangedListener;
 
         public ImageTouchSliderDeny(Context context) : base(context)
@@ -64,10 +65,11 @@ namespace WelriVo
 
             int blinkCounter = 0;
 
-            var swipeTimer = new System.Timers.Timer();
+            swipeTimer = new System.Timers.Timer();
             swipeTimer.Interval = 250;
             swipeTimer.Enabled = true;
-            swipeTimer.Elapsed += (sender, e) =>
+            // The timer ticks on a pool thread; the views are changed on the main thread.
+            swipeTimer.Elapsed += (sender, e) => Post(() =>
             {
                 if (blinkCounter % 2 == 1)
                 {
@@ -81,8 +83,21 @@ namespace WelriVo
                 }
 
                 blinkCounter++;
-            };
+            });
             swipeTimer.Start();
+        }
+
+        // The arrows blink only while the slider is shown in a window.
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            swipeTimer.Start();
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            swipeTimer.Stop();
+            base.OnDetachedFromWindow();
         }
 
         //swipe local left/right

@@ -162,7 +162,7 @@ namespace WelriVo
             if(string.IsNullOrWhiteSpace(callLog.CallName))
             {
               string _contactName;
-              if(addressBook.TryGetValue(callLog.CallNumber, out _contactName))
+              if(addressBook.TryGetValue(PhoneListSync.ClearPhoneNumber(callLog.CallNumber), out _contactName))
               {
                 callLog.CallName = _contactName;
               }
@@ -200,7 +200,7 @@ namespace WelriVo
           this.listView.Adapter = new CallLogModelArrayAdapter(this, callLogList, listView);
 
         }
-        else if (statusContact != PermissionStatus.Unknown || statusPhone == PermissionStatus.Unknown)
+        else if (statusContact != PermissionStatus.Unknown || statusPhone != PermissionStatus.Unknown)
         {
           new AlertDialog.Builder(this).SetIcon(Android.Resource.Drawable.IcDialogAlert).SetTitle(Resources.GetText(Resource.String.pemission_error)).SetMessage(Resources.GetText(Resource.String.pemission_error_message)).Show();
         }

@@ -85,6 +85,8 @@ public class PhoneStateReceiver : BroadcastReceiver
         /// <param name="incomingNumber">The incoming number.</param>
         public override void OnCallStateChanged(CallState state, String incomingNumber)
         {
+            // Each ringing broadcast registers a new listener: it serves only the state it is given on registration.
+            ((TelephonyManager)context.GetSystemService(Context.TelephonyService)).Listen(this, PhoneStateListenerFlags.None);
             if (state == CallState.Ringing)
             {
                 Contact foundContact = Contact.FindContact(incomingNumber);

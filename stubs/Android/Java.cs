@@ -9,6 +9,8 @@ namespace Java.Lang
     public class SecurityException(string message) : System.Exception(message) { }
 }
 
+namespace Java.IO { public class IOException(string message) : System.Exception(message) { } }
+
 namespace Java.Util { public sealed class Objects { } }
 namespace Android.Webkit { public sealed class MimeTypeMap { } }
 namespace Android.Views.InputMethods { public sealed class InputMethodManager { } }

@@ -77,12 +77,15 @@ namespace Android.Locations
 
     public class Geocoder(Context context) : Java.Lang.Object
     {
+        // Without the geocoder's network service (device data "geocoderService": false) it fails as Android's does.
         public Task<IList<Address>> GetFromLocationAsync(double latitude, double longitude, int maxResults) =>
-            Task.FromResult<IList<Address>>(Droid.Places().Select(a => (a, d: Droid.Metres(latitude, longitude, a.Latitude, a.Longitude)))
+            (bool?)Droid.Data["geocoderService"] == false ? Task.FromException<IList<Address>>(new Java.IO.IOException("Service not Available")) : Task.FromResult<IList<Address>>(Droid.Places().Select(a => (a, d: Droid.Metres(latitude, longitude, a.Latitude, a.Longitude)))
                 .Where(x => x.d <= 300).OrderBy(x => x.d).Take(maxResults).Select(x => x.a).ToList());
 
         public IList<Address> GetFromLocationName(string locationName, int maxResults) =>
             Droid.Places().Where(a => locationName.Contains(a.Thoroughfare + " " + a.FeatureName) && locationName.Contains(a.PostalCode)).Take(maxResults).ToList();
+
+        public Task<IList<Address>> GetFromLocationNameAsync(string locationName, int maxResults) => Task.Run(() => GetFromLocationName(locationName, maxResults));
     }
 }
 

@@ -53,10 +53,10 @@ namespace StandIn
             if (!OnThread) HttpWatch.Posted();
             Enqueue(() => d(state));
         }
-        void Enqueue(Action a)
+        internal bool Enqueue(Action a)
         {
             Interlocked.Increment(ref pending);
-            try { q.Add(a); } catch (InvalidOperationException) { Interlocked.Decrement(ref pending); }
+            try { q.Add(a); return true; } catch (InvalidOperationException) { Interlocked.Decrement(ref pending); return false; }
         }
         public override void Send(SendOrPostCallback d, object state) { if (OnThread) d(state); else Invoke(() => d(state), Timeout.Infinite); }
         public override SynchronizationContext CreateCopy() => this;
@@ -147,8 +147,13 @@ namespace StandIn
             if (Droid.Windows.Contains(view)) throw new InvalidOperationException("View has already been added to the window manager");
             view.LayoutParameters = p;
             Droid.Windows.Add(view);
+            view.Attached(true);
         }
-        public void RemoveView(View view) { if (!Droid.Windows.Remove(view)) throw new ArgumentException("View not attached to window manager"); }
+        public void RemoveView(View view)
+        {
+            if (!Droid.Windows.Remove(view)) throw new ArgumentException("View not attached to window manager");
+            view.Attached(false);
+        }
     }
 
     internal static class Droid

@@ -23,7 +23,30 @@ namespace Android.Views
         public Context Context { get; } = context;
         public Resources Resources => Context.Resources;
         public int Id { get; set; }
-        public ViewStates Visibility { get; set; }
+        // Like Android's ViewRootImpl, a view shown in a window may be changed only on the main thread.
+        public ViewStates Visibility
+        {
+            get;
+            set
+            {
+                if (!Droid.Ui.OnThread && Droid.Windows.Contains(Root))
+                {
+                    const string wrong = "CalledFromWrongThreadException: Only the original thread that created a view hierarchy can touch its views.";
+                    Droid.Print("! " + wrong);
+                    throw new InvalidOperationException(wrong);
+                }
+                field = value;
+            }
+        }
+        View Root => Parent?.Root ?? this;
+        public bool Post(Action action) => Droid.Ui.Enqueue(action);
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
+        internal void Attached(bool attached)
+        {
+            if (attached) OnAttachedToWindow(); else OnDetachedFromWindow();
+            if (this is ViewGroup g) foreach (var c in g.Children) c.Attached(attached);
+        }
         public Java.Lang.Object Tag { get; set; }
         public ViewGroup Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }

@@ -35,6 +35,24 @@ public class BranchTests
     }
 
     [Fact]
+    public void AFailingGeocoderReportsThePositionUnknown()
+    {
+        using var world = new World(d => d["geocoderService"] = false).Registered();
+        var near = world.Run("nav contactGps");
+        Assert.Contains("Konnte aktuellen Standort nicht ermitteln.", near);
+        Assert.DoesNotContain("textView_Loading", near);
+    }
+
+    [Fact]
+    public void MissedCallsWithFormattedNumbersAreNamed()
+    {
+        using var world = new World(d => { d["callLog"][3]["number"] = "+43 676 2223344"; d["callLog"][4]["number"] = "+43 699 3334455"; }).Registered();
+        var calls = world.Run("nav missedCallsList");
+        Assert.Contains("[2] Anna Berger | +43 699 3334455", calls);
+        Assert.Contains("Bäckerei Huber GmbH | +43 676 2223344", calls);
+    }
+
+    [Fact]
     public void WithoutAnyPositionThePositionIsReportedUnknown()
     {
         using var world = new World(d => { d["position"] = null; d["lastKnownPosition"] = null; }).Registered();

@@ -16,6 +16,7 @@ public class IncomingCallTests
         Assert.Contains("notes: Kaffeemaschine gewartet 2026", person);
 
         Assert.DoesNotContain("== overlay ==", world.Run("idle", "ring +436509876543"));
+        Assert.Equal(2, world.Requests["/v5/PhoneList/notes"]);
     }
 
     [Fact]
@@ -23,7 +24,10 @@ public class IncomingCallTests
     {
         using var world = new World().Registered();
         world.Run("ring +4315231234");
-        Assert.Contains("== overlay ==", world.Run("slide imageSlider 250"));
+        Thread.Sleep(600);
+        var blinking = world.Run("slide imageSlider 250");
+        Assert.Contains("== overlay ==", blinking);
+        Assert.DoesNotContain("CalledFromWrongThread", blinking);
         var accepted = world.Run("slide imageSlider 400");
         Assert.Contains("> answer call +4315231234", accepted);
         Assert.DoesNotContain("== overlay ==", accepted);

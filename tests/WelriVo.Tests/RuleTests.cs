@@ -73,6 +73,7 @@ public class RuleTests : IDisposable
     {
         Assert.Equal(111195, new GeoCoordinate(0, 0).GetDistanceTo(new GeoCoordinate(0, 1)), 0);
         Assert.Equal(124, new GeoCoordinate(48.1985, 16.3545).GetDistanceTo(new GeoCoordinate(48.199, 16.353)), 0);
+        Assert.Equal(124, Contact.GetAllContacts().First(c => c.id == 101).Distance(new GeoCoordinate(48.1985, 16.3545)).Value, 0);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
@@ -16,6 +17,7 @@ public sealed class World : IDisposable
     readonly WebApplication server;
     readonly string dataDir = Path.Combine(Path.GetTempPath(), "welrivo-test-" + Guid.NewGuid().ToString("N"));
     public readonly Handset Phone;
+    public readonly ConcurrentDictionary<string, int> Requests = new();
 
     public World(Action<JObject> edit = null, bool granted = true)
     {
@@ -25,6 +27,7 @@ public sealed class World : IDisposable
         listener.Stop();
         Environment.SetEnvironmentVariable("WELRIVO_API_URL", url);
         server = ServerApp.Create(new[] { "--urls", url });
+        server.Use(async (context, next) => { Requests.AddOrUpdate(context.Request.Path, 1, (_, n) => n + 1); await next(); });
         server.StartAsync().GetAwaiter().GetResult();
         Phone = Handset.Start(dataDir: dataDir, edit: data =>
         {
