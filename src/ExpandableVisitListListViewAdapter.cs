@@ -136,7 +136,7 @@ namespace WelriVo
 					}
 				}
 
-				holder.MenuButton.SetOnClickListener(new CmdVisitListMenuClickListener(holder.MenuButton, listView, model, null, context, false));
+				holder.MenuButton.SetOnClickListener(new CmdVisitListMenuClickListener(holder.MenuButton, listView, model, customerContact, context, false));
 				holder.MenuButton.Visibility = ViewStates.Visible;
 			}
 			else

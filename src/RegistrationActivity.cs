@@ -185,8 +185,8 @@ namespace WelriVo
                 }
                 alertDialog.Show();
 
-                _showRegistrationInformation();
-                _showRegistrationInformation();
+                if (registrationResult != RegistrationResult.Failed)
+                    _showRegistrationInformation();
                 _setRegistrationInformationAsync();
             }
             catch (Exception)

@@ -76,7 +76,8 @@ namespace WelriVo
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            if ((requestCode == Constants.PERMISSIONS_REQUEST_CODE || requestCode == Constants.OVERLAY_PERMISSION_REQUEST_CODE)) { RequestPermissions(); }
+            if ((requestCode == Constants.PERMISSIONS_REQUEST_CODE || requestCode == Constants.OVERLAY_PERMISSION_REQUEST_CODE)
+                && !Array.Exists(permissions, p => p != Android.Manifest.Permission.SystemAlertWindow && ContextCompat.CheckSelfPermission(this, p) == Android.Content.PM.Permission.Denied)) { RequestPermissions(); }
         }
 
     }

@@ -46,7 +46,7 @@ namespace WelriVo
                 visitLists.Clear();
                 visitLists = await VisitLists.GetVisitList();
 
-                if (visitLists != null && visitLists.Count > 0)
+                if (visitLists != null)
                 {
                     isError = false;
 

@@ -115,6 +115,8 @@ public class JobTests
     [Fact]
     public void VisitListsShowVisitsAndRecordTheirStartAndEnd()
     {
+        using (var empty = new World(editServer: d => d["VisitLists"] = new JArray()).Registered())
+            Assert.Contains("textView_NoEntry: Keine Einträge", empty.Run("nav visitList"));
         using var world = new World().Registered();
         Assert.Contains("[1] 18.12.2026 | 3: Tour Wien 7. Bezirk", world.Run("nav visitList"));
         var visits = world.Run("expand 1");
@@ -124,6 +126,7 @@ public class JobTests
         var menu = world.Run("row 3 menuButton");
         Assert.DoesNotContain("exec_customer_contact_end", menu);
         world.Run("menu exec_customer_contact_start");
+        Assert.Contains("exec_customer_contact_end", world.Run("nav visitList", "expand 1", "row 3 menuButton"));
         Assert.Contains("exec_customer_contact_end", world.Run("row 3 menuButton"));
         world.Run("menu exec_customer_contact_end");
         var visit = CustomerContact.GetCustomerContactByKundeId(5002).GetAwaiter().GetResult();
@@ -140,6 +143,7 @@ public class JobTests
         Assert.Contains("Bitte einen Benutzernamen eingeben.", world.Run("click buttonRegisterUser"));
         Assert.Contains("Die Registrierung ist fehlgeschlagen.", world.Run("dialog ok", "type editTextUserName gesperrt", "click buttonRegisterUser"));
         Assert.Null(Registration.GetAuthenticationToken());
+        Assert.Contains("editTextUserName: [gesperrt]", world.Run("show"));
 
         var registered = world.Run("dialog ok", "nav registration", "type editTextUserName demo", "click buttonRegisterUser");
         Assert.Contains("Die Registrierung war erfolgreich.", registered);
@@ -177,6 +181,8 @@ public class JobTests
     [Fact]
     public void SettingsAskForPermissionsThenTheOverlayAndOpenTheAppSettings()
     {
+        using (var refusing = new World(d => d["permissions"]["userGrants"] = new JArray(), granted: false))
+            Assert.DoesNotContain("repeated with no change", refusing.Run("nav settings"));
         using var world = new World(granted: false);
         var settings = world.Run("nav settings");
         Assert.Contains("> permission request: READ_CALL_LOG allowed", settings);

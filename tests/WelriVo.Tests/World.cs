@@ -17,14 +17,21 @@ public sealed class World : IDisposable
     readonly string dataDir = Path.Combine(Path.GetTempPath(), "welrivo-test-" + Guid.NewGuid().ToString("N"));
     public readonly Handset Phone;
 
-    public World(Action<JObject> edit = null, bool granted = true)
+    public World(Action<JObject> edit = null, bool granted = true, Action<JObject> editServer = null)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
         listener.Stop();
         Environment.SetEnvironmentVariable("WELRIVO_API_URL", url);
-        server = ServerApp.Create(new[] { "--urls", url });
+        var data = Path.Combine(AppContext.BaseDirectory, "data.json");
+        if (editServer != null)
+        {
+            var serverData = JObject.Parse(File.ReadAllText(data));
+            editServer(serverData);
+            File.WriteAllText(data = dataDir + ".server.json", serverData.ToString());
+        }
+        server = ServerApp.Create(new[] { "--urls", url, "--data", data });
         server.StartAsync().GetAwaiter().GetResult();
         Phone = Handset.Start(dataDir: dataDir, edit: data =>
         {
@@ -61,5 +68,6 @@ public sealed class World : IDisposable
         server.StopAsync().GetAwaiter().GetResult();
         if (Directory.Exists(dataDir))
             Directory.Delete(dataDir, true);
+        File.Delete(dataDir + ".server.json");
     }
 }
