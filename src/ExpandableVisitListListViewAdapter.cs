@@ -169,22 +169,22 @@ namespace WelriVo
 				TextView visitListNote = view.FindViewById<TextView>(Resource.Id.visitListNote);
 				TextView visitListDate = view.FindViewById<TextView>(Resource.Id.visitListDate);
 
-				ImageView arrow = view.FindViewById<ImageView>(Resource.Id.list_item_arrow);
-
-				if (isExpanded)
-				{
-					arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_up_black_18dp);
-				}
-				else
-				{
-					arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_down_black_18dp);
-				}
-
 				view.Tag = new VisitListEntryLayout
 				{
 					VisitListNote = visitListNote,
 					VisitListDate = visitListDate,
 				};
+			}
+
+			ImageView arrow = view.FindViewById<ImageView>(Resource.Id.list_item_arrow);
+
+			if (isExpanded)
+			{
+				arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_up_black_18dp);
+			}
+			else
+			{
+				arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_down_black_18dp);
 			}
 
 			var holder = (VisitListEntryLayout)view.Tag;
@@ -337,7 +337,7 @@ namespace WelriVo
 								var location = new Xamarin.Essentials.Location(firstOrDefault.Latitude, firstOrDefault.Longitude);
 								var options = new MapLaunchOptions { NavigationMode = NavigationMode.Driving, Name = this.address.Name };
 
-								Map.OpenAsync(location, options);
+								await Map.OpenAsync(location, options);
 							}
 							catch
 							{

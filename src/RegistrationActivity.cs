@@ -217,7 +217,7 @@ namespace WelriVo
             textViewRegistrationWarning.Visibility = ViewStates.Visible;
             buttonUpdateStatus.Visibility = ViewStates.Visible;
             buttonResetRegistration.Visibility = ViewStates.Visible;
-            imgRegistrationOk.Visibility = ViewStates.Visible;
+            imgRegistrationOk.Visibility = ViewStates.Invisible;
 
             editTextUserName.Visibility = ViewStates.Invisible;
             buttonRegisterUser.Visibility = ViewStates.Invisible;

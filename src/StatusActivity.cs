@@ -105,6 +105,7 @@ namespace WelriVo
         private async Task _showServerStatusAsync()
         {
             TimeSpan startTime = DateTime.Now.TimeOfDay;
+            serverConnectionStatus = null;
 
             var timer = new System.Timers.Timer();
             timer.Interval = 500;
