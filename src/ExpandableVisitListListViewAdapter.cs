@@ -136,7 +136,7 @@ namespace WelriVo
 					}
 				}
 
-				holder.MenuButton.SetOnClickListener(new CmdVisitListMenuClickListener(holder.MenuButton, listView, model, null, context, false));
+				holder.MenuButton.SetOnClickListener(new CmdVisitListMenuClickListener(holder.MenuButton, listView, model, customerContact, context, false));
 				holder.MenuButton.Visibility = ViewStates.Visible;
 			}
 			else
@@ -169,22 +169,22 @@ namespace WelriVo
 				TextView visitListNote = view.FindViewById<TextView>(Resource.Id.visitListNote);
 				TextView visitListDate = view.FindViewById<TextView>(Resource.Id.visitListDate);
 
-				ImageView arrow = view.FindViewById<ImageView>(Resource.Id.list_item_arrow);
-
-				if (isExpanded)
-				{
-					arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_up_black_18dp);
-				}
-				else
-				{
-					arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_down_black_18dp);
-				}
-
 				view.Tag = new VisitListEntryLayout
 				{
 					VisitListNote = visitListNote,
 					VisitListDate = visitListDate,
 				};
+			}
+
+			ImageView arrow = view.FindViewById<ImageView>(Resource.Id.list_item_arrow);
+
+			if (isExpanded)
+			{
+				arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_up_black_18dp);
+			}
+			else
+			{
+				arrow.SetImageResource(Resource.Drawable.ic_keyboard_arrow_down_black_18dp);
 			}
 
 			var holder = (VisitListEntryLayout)view.Tag;
@@ -327,7 +327,7 @@ namespace WelriVo
 						var info = context.PackageManager.GetApplicationInfo("com.google.android.apps.maps", 0);
 
 						var address = $"{this.address.Street}, {this.address.ZipCode} {this.address.City}, {this.address.Country}";
-						var locations = new Android.Locations.Geocoder(context).GetFromLocationName(address, 1);
+						var locations = await new Android.Locations.Geocoder(context).GetFromLocationNameAsync(address, 1);
 
 						var firstOrDefault = locations.FirstOrDefault();
 						if (firstOrDefault != null)
@@ -337,7 +337,7 @@ namespace WelriVo
 								var location = new Xamarin.Essentials.Location(firstOrDefault.Latitude, firstOrDefault.Longitude);
 								var options = new MapLaunchOptions { NavigationMode = NavigationMode.Driving, Name = this.address.Name };
 
-								Map.OpenAsync(location, options);
+								await Map.OpenAsync(location, options);
 							}
 							catch
 							{

@@ -185,8 +185,8 @@ namespace WelriVo
                 }
                 alertDialog.Show();
 
-                _showRegistrationInformation();
-                _showRegistrationInformation();
+                if (registrationResult != RegistrationResult.Failed)
+                    _showRegistrationInformation();
                 _setRegistrationInformationAsync();
             }
             catch (Exception)
@@ -217,7 +217,7 @@ namespace WelriVo
             textViewRegistrationWarning.Visibility = ViewStates.Visible;
             buttonUpdateStatus.Visibility = ViewStates.Visible;
             buttonResetRegistration.Visibility = ViewStates.Visible;
-            imgRegistrationOk.Visibility = ViewStates.Visible;
+            imgRegistrationOk.Visibility = ViewStates.Invisible;
 
             editTextUserName.Visibility = ViewStates.Invisible;
             buttonRegisterUser.Visibility = ViewStates.Invisible;
