@@ -25,7 +25,7 @@ namespace StandIn
 {
     internal sealed class Looper : SynchronizationContext
     {
-        readonly BlockingCollection<Action> q = new();
+        readonly BlockingCollection<(Action Run, bool Busy)> q = new();
         readonly Thread thread;
         int pending;
         internal long LastBusy = Environment.TickCount64;
@@ -35,11 +35,11 @@ namespace StandIn
             {
                 SetSynchronizationContext(this);
                 CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
-                foreach (var a in q.GetConsumingEnumerable())
+                foreach (var (a, busy) in q.GetConsumingEnumerable())
                 {
                     if (q.IsAddingCompleted) continue;
                     try { a(); } catch (Exception e) { Droid.Crash(e); }
-                    Touch();
+                    if (busy) Touch();
                     Interlocked.Decrement(ref pending);
                 }
             }) { IsBackground = true, Name = "main" };
@@ -53,10 +53,11 @@ namespace StandIn
             if (!OnThread) HttpWatch.Posted();
             Enqueue(() => d(state));
         }
-        internal bool Enqueue(Action a)
+        // busy: false for a view's own Post (a blinking arrow), which the device does not wait to end.
+        internal bool Enqueue(Action a, bool busy = true)
         {
             Interlocked.Increment(ref pending);
-            try { q.Add(a); return true; } catch (InvalidOperationException) { Interlocked.Decrement(ref pending); return false; }
+            try { q.Add((a, busy)); return true; } catch (InvalidOperationException) { Interlocked.Decrement(ref pending); return false; }
         }
         public override void Send(SendOrPostCallback d, object state) { if (OnThread) d(state); else Invoke(() => d(state), Timeout.Infinite); }
         public override SynchronizationContext CreateCopy() => this;

@@ -39,7 +39,7 @@ namespace Android.Views
             }
         }
         View Root => Parent?.Root ?? this;
-        public bool Post(Action action) => Droid.Ui.Enqueue(action);
+        public bool Post(Action action) => Droid.Ui.Enqueue(action, busy: false);
         protected virtual void OnAttachedToWindow() { }
         protected virtual void OnDetachedFromWindow() { }
         internal void Attached(bool attached)
