@@ -29,7 +29,7 @@ namespace WelriVo
     private string contactZipCallSearch;
     private string contactCityCallSearch;
 
-    public ContactCallActivity() : base(Resource.Layout.activity_contactlist_call, 2131230879) {}
+    public ContactCallActivity() : base(Resource.Layout.activity_contactlist_call, Resource.Id.contactCallDrawerLayout) {}
 
     protected override async void InitGuiAccess()
     {
@@ -203,7 +203,7 @@ namespace WelriVo
       {
         message = message + contact.address3 + "\n";
       }
-      string _notes = await PhoneListSync.GetContactNotes(contact.id, 10000);
+      string _notes = await PhoneListSync.GetContactNotes(contact.id, Constants.DEFAULT_CLIENT_TIMEOUT);
       if (!string.IsNullOrEmpty(_notes))
       {
         message = message + "\n" + _notes;

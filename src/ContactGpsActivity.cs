@@ -53,7 +53,7 @@ namespace WelriVo
         /// Search radius in meters; both buttons reset it to 1000 when no valid whole number is
         /// entered.
         /// </summary>
-        int searchDistanceInMeter = 1000;
+        int searchDistanceInMeter = Constants.DEFAULT_DISTANCE;
         Address currentAddress = null;
 
         public ContactGpsActivity() : base(Resource.Layout.ContactGps, Resource.Id.nav_contactGps)
@@ -91,7 +91,7 @@ namespace WelriVo
             else
             {
                 editDistance.Text = string.Empty;
-                searchDistanceInMeter = 1000; // Default
+                searchDistanceInMeter = Constants.DEFAULT_DISTANCE;
             }
 
             await StartWorkflow();
@@ -101,7 +101,7 @@ namespace WelriVo
         /// </summary>
         async void CmdGpsUpdate_Click(object sender, EventArgs e)
         {
-            searchDistanceInMeter = 1000; // Default
+            searchDistanceInMeter = Constants.DEFAULT_DISTANCE;
             editDistance.Text = string.Empty;
             
             await StartWorkflow();

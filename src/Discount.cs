@@ -5,7 +5,7 @@ namespace WelriVo
 {
 	public class Discount
 	{
-		public static async System.Threading.Tasks.Task<List<WelriVo.Model.Discount>> GetDiscounts(int phoneId, double timeout = 10000)
+		public static async System.Threading.Tasks.Task<List<WelriVo.Model.Discount>> GetDiscounts(int phoneId, double timeout = Constants.DEFAULT_CLIENT_TIMEOUT)
 		{
 			try
 			{

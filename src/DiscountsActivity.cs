@@ -41,7 +41,7 @@ namespace WelriVo
       bool isError = true;
       if (int.TryParse(contactId, out int ansprechpartnerId))
       {
-        var discounts = await Discount.GetDiscounts(ansprechpartnerId, 10000);
+        var discounts = await Discount.GetDiscounts(ansprechpartnerId, Constants.DEFAULT_CLIENT_TIMEOUT);
         if (discounts != null)
         {
           isError = false;

@@ -257,7 +257,7 @@ namespace WelriVo
 		{
 			// Get notes from API
 			string notesValue = null;
-			PhoneListSync.GetContactNotes(visit.Address.Id, 10000).ContinueWith(task =>
+			PhoneListSync.GetContactNotes(visit.Address.Id, Constants.DEFAULT_CLIENT_TIMEOUT).ContinueWith(task =>
 				{
 					notesValue = task.Result;
 				},
@@ -479,7 +479,7 @@ namespace WelriVo
 
 	public class VisitLists
 	{
-		public static async System.Threading.Tasks.Task<List<VisitList>> GetVisitList(double timeout = 10000)
+		public static async System.Threading.Tasks.Task<List<VisitList>> GetVisitList(double timeout = Constants.DEFAULT_CLIENT_TIMEOUT)
 		{
 			try
 			{

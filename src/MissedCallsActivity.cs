@@ -31,7 +31,7 @@ namespace WelriVo
     private EditText editContactTelCallSearch;
     private Button buttonContactCallSearch;
 
-    public MissedCallsActivity() : base(Resource.Layout.activity_missedcalls, 2131231050) {}
+    public MissedCallsActivity() : base(Resource.Layout.activity_missedcalls, Resource.Id.missedCallsDrawerLayout) {}
 
     protected override void InitGuiAccess()
     {
@@ -347,7 +347,7 @@ namespace WelriVo
       {
         message = message + contact.address3 + "\n";
       }
-      string _notes = await PhoneListSync.GetContactNotes(contact.id, 10000);
+      string _notes = await PhoneListSync.GetContactNotes(contact.id, Constants.DEFAULT_CLIENT_TIMEOUT);
       if (!string.IsNullOrEmpty(_notes))
       {
         message = message + "\n" + _notes;

@@ -168,7 +168,7 @@ namespace WelriVo
 	                // Notes fetched here take precedence. If they are empty, the contact's stored
 	                // notes are shown under a header stamped with the phone list's last update
 	                // time. If there are no stored notes either, the field is blanked.
-	                string notesTmp = await PhoneListSync.GetContactNotes(contact.id, 10000);
+	                string notesTmp = await PhoneListSync.GetContactNotes(contact.id, Constants.DEFAULT_CLIENT_TIMEOUT);
 
 	                if (!string.IsNullOrEmpty(notesTmp))
 	                {

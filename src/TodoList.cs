@@ -6,7 +6,7 @@ namespace WelriVo
 {
 	public class TodoList
 	{
-		public static async System.Threading.Tasks.Task<List<TodoItem>> GetTodoList(double timeout = 10000)
+		public static async System.Threading.Tasks.Task<List<TodoItem>> GetTodoList(double timeout = Constants.DEFAULT_CLIENT_TIMEOUT)
 		{
 			try
 			{
