@@ -41,11 +41,11 @@ namespace WelriVo
 
         public string number;
         public string name;
+        public string? erpId;
         /// <summary>
         /// Holds an Ansprechpartner's name when the contact's number belongs to that person rather
         /// than to the company itself. It is null for plain company entries.
         /// </summary>
-        public string? erpId;
         public string? ansprechpartnerName;
         public string? address1;
         public string? address2;
@@ -382,14 +382,14 @@ namespace WelriVo
         /// matched number. A given Ansprechpartner's name overrides whatever SetContact found by
         /// exact number.
         /// </summary>
-        private static Contact _createContact(string phoneNumberMatch, Phone phone, Ansprechpartner? ansprechParnterFound = null)
+        private static Contact _createContact(string phoneNumberMatch, Phone phone, Ansprechpartner? ansprechpartnerFound = null)
         {
             //gefundene Telefonnummer kann primär oder sekundär sein
             var contact = new Contact(phoneNumberMatch, phone);
             contact.phoneNumberSearchParameter = phone.PhoneNumberSearchParameter;
-            if (ansprechParnterFound != null)
+            if (ansprechpartnerFound != null)
             {
-                contact.ansprechpartnerName = ansprechParnterFound.Name;
+                contact.ansprechpartnerName = ansprechpartnerFound.Name;
             }
             return contact;
         }

@@ -82,13 +82,13 @@ namespace WelriVo
       }
       if (isSearch)
       {
-        await LoadCallLog();
+        await LoadContacts();
       }
     }
 
     private async void ButtonContactCallSearch_Click(object sender, EventArgs e)
     {
-      await LoadCallLog();
+      await LoadContacts();
     }
 
     protected override async Task StartWorkflow()
@@ -103,7 +103,7 @@ namespace WelriVo
               string.IsNullOrWhiteSpace(editContactCityCallSearch.Text));
     }
 
-    public async Task LoadCallLog()
+    public async Task LoadContacts()
     {
       try
       {

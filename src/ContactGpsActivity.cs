@@ -73,13 +73,13 @@ namespace WelriVo
             textView_CurrentPosition = FindViewById<TextView>(Resource.Id.textView_CurrentPosition);
 
             cmdGpsContactSearch = FindViewById<Button>(Resource.Id.cmdGpsContactSearch);
-            cmdGpsContactSearch.Click += new EventHandler(cmdGpsContactSearch_Click);
+            cmdGpsContactSearch.Click += new EventHandler(CmdGpsContactSearch_Click);
 
             cmdGpsUpdate = FindViewById<ImageButton>(Resource.Id.cmdGpsUpdate);
             cmdGpsUpdate.Click += new EventHandler(CmdGpsUpdate_Click);
         }
 
-        async void cmdGpsContactSearch_Click(object sender, EventArgs e)
+        async void CmdGpsContactSearch_Click(object sender, EventArgs e)
         {
             int tmpDistance;
             // For example, "2500" searches 2500 m. "2.5", "abc" or an empty field fail the

@@ -14,13 +14,13 @@ namespace WelriVo
         {
             try
             {
-                var cfg = Registration.GetAuthenticationToken();
-                if (cfg != null)
+                var registrationData = Registration.GetAuthenticationToken();
+                if (registrationData != null)
                 {
                     using (var client = RestServiceHelper.CreateHttpClient())
                     {
                         client.Timeout = TimeSpan.FromMilliseconds(timeout);
-                        var uri = RestServiceHelper.CreateApiUri($"v7/CustomerContact?{cfg.CreateUriQuery()}");
+                        var uri = RestServiceHelper.CreateApiUri($"v7/CustomerContact?{registrationData.CreateUriQuery()}");
                         var content = new StringContent(JsonConvert.SerializeObject(customerContact), Encoding.UTF8, "application/json");
 
                         var response = await client.PutAsync(uri, content);

@@ -39,9 +39,9 @@ namespace WelriVo
     protected override async Task StartWorkflow()
     {
       bool isError = true;
-      if (int.TryParse(contactId, out int ansprechpartnerId))
+      if (int.TryParse(contactId, out int phoneId))
       {
-        var discounts = await Discount.GetDiscounts(ansprechpartnerId, Constants.DEFAULT_CLIENT_TIMEOUT);
+        var discounts = await Discount.GetDiscounts(phoneId, Constants.DEFAULT_CLIENT_TIMEOUT);
         if (discounts != null)
         {
           isError = false;

@@ -177,23 +177,23 @@ namespace WelriVo
                 expandableToggleButton.SetImageResource(Resource.Drawable.arrow_down_float);
             }
 
-            var v = (ContactCallEntryLayout)view.Tag;
+            var entry = (ContactCallEntryLayout)view.Tag;
             var item = (Contact)GetGroup(groupPosition);
-            v.CallDetailName.Text = string.IsNullOrWhiteSpace(item.ansprechpartnerName) ? item.name : item.ansprechpartnerName;
-            v.CallDetailNumber.Text = item.number;
-            v.CallAddress.Text = item.FormatAddress();
-            v.MenuButton.SetOnClickListener(new CmdMenuClickListener(v.MenuButton, listView, item, null, this.context, false));
-            v.RecallButton.SetOnClickListener(new CmdContactCallClickListener(item));
+            entry.CallDetailName.Text = string.IsNullOrWhiteSpace(item.ansprechpartnerName) ? item.name : item.ansprechpartnerName;
+            entry.CallDetailNumber.Text = item.number;
+            entry.CallAddress.Text = item.FormatAddress();
+            entry.MenuButton.SetOnClickListener(new CmdMenuClickListener(entry.MenuButton, listView, item, null, this.context, false));
+            entry.RecallButton.SetOnClickListener(new CmdContactCallClickListener(item));
             if (childList[item].Count == 0 || childList[item][0].IsEmpty)
             {
-                v.AnsprechpartnerCount.Visibility = ViewStates.Invisible;
+                entry.AnsprechpartnerCount.Visibility = ViewStates.Invisible;
                 view.FindViewById<ImageView>(Resource.Id.historyRowsParent).Visibility = ViewStates.Invisible;
             }
             else
             {
-                v.AnsprechpartnerCount.Visibility = ViewStates.Visible;
+                entry.AnsprechpartnerCount.Visibility = ViewStates.Visible;
                 view.FindViewById<ImageView>(Resource.Id.historyRowsParent).Visibility = ViewStates.Visible;
-                v.AnsprechpartnerCount.Text = childList[item].Count.ToString();
+                entry.AnsprechpartnerCount.Text = childList[item].Count.ToString();
             }
             return view;
         }
@@ -216,10 +216,10 @@ namespace WelriVo
 
         public void OnClick(View view)
         {
-            var phoneTask = CrossMessaging.Current.PhoneDialer;
+            var phoneDialer = CrossMessaging.Current.PhoneDialer;
 
-            if (phoneTask.CanMakePhoneCall)
-                phoneTask.MakePhoneCall(contact.number);
+            if (phoneDialer.CanMakePhoneCall)
+                phoneDialer.MakePhoneCall(contact.number);
         }
 
     }

@@ -221,14 +221,14 @@ namespace WelriVo
 
 		public void OnClick(View view)
 		{
-			var task = CrossMessaging.Current.PhoneDialer;
-			if (task.CanMakePhoneCall)
+			var phoneDialer = CrossMessaging.Current.PhoneDialer;
+			if (phoneDialer.CanMakePhoneCall)
 			{
 				var number = PhoneListSync.ClearPhoneNumber(visit.Address?.PhoneNumberPrimary);
 				if (!string.IsNullOrWhiteSpace(number))
 				{
 					number = PhoneNumberUtils.FormatNumber(number, "AT");
-					task.MakePhoneCall(number);
+					phoneDialer.MakePhoneCall(number);
 				}
 			}
 		}
@@ -329,12 +329,12 @@ namespace WelriVo
 						var address = $"{this.address.Street}, {this.address.ZipCode} {this.address.City}, {this.address.Country}";
 						var locations = await new Android.Locations.Geocoder(context).GetFromLocationNameAsync(address, 1);
 
-						var firstOrDefault = locations.FirstOrDefault();
-						if (firstOrDefault != null)
+						var foundAddress = locations.FirstOrDefault();
+						if (foundAddress != null)
 						{
 							try
 							{
-								var location = new Xamarin.Essentials.Location(firstOrDefault.Latitude, firstOrDefault.Longitude);
+								var location = new Xamarin.Essentials.Location(foundAddress.Latitude, foundAddress.Longitude);
 								var options = new MapLaunchOptions { NavigationMode = NavigationMode.Driving, Name = this.address.Name };
 
 								await Map.OpenAsync(location, options);

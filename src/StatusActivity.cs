@@ -152,10 +152,10 @@ namespace WelriVo
                 serverStatusMessage += string.Format("\nServer status: {0} ({1}ms)", serverState, serverConnectionStatus.ExecutionTime);
             }
 
-            var phoneList = PhoneListSync.GetPhonesMeta();
-            if (phoneList != null)
+            var phonesMeta = PhoneListSync.GetPhonesMeta();
+            if (phonesMeta != null)
             {
-                serverStatusMessage += string.Format("\nPhones sync: {0:yyyy-MM-dd HH:mm} ({1}ms)", phoneList.lastUpdated, phoneList.updateDuration);
+                serverStatusMessage += string.Format("\nPhones sync: {0:yyyy-MM-dd HH:mm} ({1}ms)", phonesMeta.lastUpdated, phonesMeta.updateDuration);
             }
             else
             {

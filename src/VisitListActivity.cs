@@ -54,12 +54,12 @@ namespace WelriVo
                     listView.Visibility = visitLists.Any() ? ViewStates.Visible : ViewStates.Gone;
                     textView_NoEntry.Visibility = visitLists.Any() ? ViewStates.Gone : ViewStates.Visible;
 
-                    List<int> kundeId = new List<int>();
+                    List<int> kundeIds = new List<int>();
                     foreach (VisitList visitList in visitLists)
                         foreach (Visit visit in visitList.Visits)
-                            kundeId.Add(await visit.GetKundeId());
+                            kundeIds.Add(await visit.GetKundeId());
 
-                    List<Model.CustomerContact> customerContacts = await CustomerContact.GetCustomerContactsByKundeIds(kundeId.Distinct().ToList());
+                    List<Model.CustomerContact> customerContacts = await CustomerContact.GetCustomerContactsByKundeIds(kundeIds.Distinct().ToList());
                     listView.SetAdapter(new ExpandableVisitListListViewAdapter(this, visitLists, customerContacts, listView));
                 }
             }
