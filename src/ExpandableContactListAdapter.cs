@@ -308,7 +308,7 @@ namespace WelriVo
                     }
                     else if (contact.notes != null)
                     {
-                        dialogMessage += "\n" + contact.notes; ;
+                        dialogMessage += "\n" + contact.notes;
                     }
 
                     new AlertDialog.Builder(context)
@@ -380,7 +380,7 @@ namespace WelriVo
                 else if (eventArgs.Item.ItemId == Resource.Id.historyXCallListRowMenu_Start          ||
                          eventArgs.Item.ItemId == Resource.Id.historyXCallListRowMenu_Stop        )
                 {
-                    bool isStart = (eventArgs.Item.ItemId == Resource.Id.historyXCallListRowMenu_Start ? true : false);
+                    bool isStart = eventArgs.Item.ItemId == Resource.Id.historyXCallListRowMenu_Start;
                     try
                     {
                         WelriVo.Model.User user = await Registration.GetUserAsync();

@@ -324,7 +324,7 @@ namespace WelriVo
 					//Open Google Maps  for point to point navigation
 					try
 					{
-						var info = context.PackageManager.GetApplicationInfo("com.google.android.apps.maps", 0);
+						context.PackageManager.GetApplicationInfo("com.google.android.apps.maps", 0);
 
 						var address = $"{this.address.Street}, {this.address.ZipCode} {this.address.City}, {this.address.Country}";
 						var locations = await new Android.Locations.Geocoder(context).GetFromLocationNameAsync(address, 1);

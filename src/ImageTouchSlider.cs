@@ -48,7 +48,7 @@ namespace WelriVo
         {
             LayoutInflater inflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             View view = inflater.Inflate(Resource.Layout.imagetouch_slider_accept, this, true);
-            image = (ImageView)view.FindViewById<ImageView>(Resource.Id.swipe);
+            image = view.FindViewById<ImageView>(Resource.Id.swipe);
             image.SetOnTouchListener(this);
 
             IWindowManager wm = context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
@@ -56,9 +56,8 @@ namespace WelriVo
             DisplayMetrics outMetrics = new DisplayMetrics();
             display.GetMetrics(outMetrics);
             density = this.Resources.DisplayMetrics.Density;// convert pixel device to back device pixel
-            float widthInDp = ((float)outMetrics.WidthPixels / density);// convert to dp
             screenWidthInPixel = outMetrics.WidthPixels;// width of screen in pixel
-            screenWidthInDp = (int)((float)screenWidthInPixel / density);
+            screenWidthInDp = (int)(screenWidthInPixel / density);
             lengthOfSlider = screenWidthInDp - (paddingInDp * 2);
 
             ImageView swipeArrows = view.FindViewById<ImageView>(Resource.Id.swipe_arrows);
@@ -106,7 +105,6 @@ namespace WelriVo
         {
             if (v != null && e != null)
             {
-                RelativeLayout.LayoutParams mParams = (RelativeLayout.LayoutParams)v.LayoutParameters;
                 int sliderWidth = v.Width;
                 float xPosition = e.RawX;
 
